@@ -1,0 +1,29 @@
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Xamarin.Forms.Xaml;
+
+namespace Barter.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PhotoPage : Xamarin.Forms.ContentPage
+    {
+        public PhotoPage(System.IO.Stream stream, string title)
+        {
+            InitializeComponent();
+            // The lambda returns the same stream every time, so reloading the image reads an
+            // already-consumed stream; the caller must keep it open.
+            this.placeholderImage.Source = Xamarin.Forms.ImageSource.FromStream(() => stream);
+            this.Title = title;
+        }
+
+        public PhotoPage(System.Uri uri, string title)
+        {
+            InitializeComponent();
+            // Replaces the XAML placeholder source.
+            this.placeholderImage.Source = Xamarin.Forms.ImageSource.FromUri(uri);
+            this.Title = title;
+        }
+    }
+}

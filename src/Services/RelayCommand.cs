@@ -15,15 +15,15 @@ namespace Barter.Services
 
         public RelayCommand(Action<object> execute,
                             Func<object, bool> canExecute,
-                            INotifyPropertyChanged npc = null) : base(execute, canExecute)
+                            INotifyPropertyChanged PropertyListener = null) : base(execute, canExecute)
         {
-            if (npc != null)
+            if (PropertyListener != null)
             {
-                npc.PropertyChanged += (e, o) => { ChangeCanExecute(); };
+                PropertyListener.PropertyChanged += (e, o) => { ChangeCanExecute(); };
             }
         }
 
-        public RelayCommand(Action execute, Func<bool> canExecute, INotifyPropertyChanged npc = null) : this(_ => { execute(); }, _ => canExecute(), npc)
+        public RelayCommand(Action execute, Func<bool> canExecute, INotifyPropertyChanged PropertyListener = null) : this(_ => { execute(); }, _ => canExecute(), PropertyListener)
         {
         }
     }

@@ -305,7 +305,7 @@ namespace Barter.ViewModels
                 DependencyService.Get<IMessage>().LongAlert("Could not delete your account. Try again later.");
             }
 
-            return true;
+            return result;
         }
 
         public async Task<bool> UserExists(string email)

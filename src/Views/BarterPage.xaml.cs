@@ -3,6 +3,7 @@ using System;
 using Barter.Models;
 using Barter.ViewModels;
 using Barter.Services;
+using Barter.Views;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -36,7 +37,7 @@ namespace Barter.Views
             placeholderImage.GestureRecognizers.Add(singleTap);
         }
 
-        public async Task PickerSelectedIndexChanged(object sender, EventArgs e)
+        public async void PickerSelectedIndexChanged(object sender, EventArgs e)
         {
             var picker = sender as Picker;
             var selectedItem = picker.SelectedItem as Item;

@@ -42,9 +42,7 @@ namespace Barter.Views {
 		}
 
 		private async void AddItem_Clicked( object sender, EventArgs e ) {
-            // The limit is an exact equality on the loaded count: a free user already over the
-            // maximum is not stopped.
-            if (!itemsViewModel.User.Pro && itemsViewModel.Items.Count == ItemsViewModel.MAXIMUM_NUMBER_FREE_ADS)
+            if (!itemsViewModel.User.Pro && itemsViewModel.Items.Count >= ItemsViewModel.MAXIMUM_NUMBER_FREE_ADS)
             {
                 await DisplayAlert("Limit reached", "You have reached the maximum allowable number of free ads.", "Ok");
             }

@@ -1,7 +1,3 @@
-using Android.Content;
-using Android.OS;
-using Android.Views;
-using Android.Widget;
 using Xamarin.Forms.Xaml;
 
 namespace Barter.Views
@@ -9,13 +5,13 @@ namespace Barter.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoPage : Xamarin.Forms.ContentPage
     {
-        public PhotoPage(System.IO.Stream stream, string title)
+        public PhotoPage(System.IO.Stream photoStream, string imageTitle)
         {
             InitializeComponent();
             // The lambda returns the same stream every time, so reloading the image reads an
             // already-consumed stream; the caller must keep it open.
-            this.placeholderImage.Source = Xamarin.Forms.ImageSource.FromStream(() => stream);
-            this.Title = title;
+            this.placeholderImage.Source = Xamarin.Forms.ImageSource.FromStream(() => photoStream);
+            this.Title = imageTitle;
         }
 
         public PhotoPage(System.Uri uri, string title)

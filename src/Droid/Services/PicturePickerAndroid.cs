@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(PicturePickerAndroid))]
 namespace Barter.Droid.Services
 {
     /// <summary>

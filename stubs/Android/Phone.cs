@@ -172,11 +172,8 @@ namespace Android
             Console.WriteLine();
             if (app.MainPage is TabbedPage tabs)
                 Console.WriteLine("Tabs: " + string.Join("  ", tabs.Children.Select(t => t == tabs.CurrentPage ? $"[{t.Title}]" : t.Title)));
-            var modals = app.MainPage.Navigation.ModalStack;
-            if (modals.Count > 0)
-                Console.WriteLine("Modal: " + modals[modals.Count - 1].Title);
             var page = Shown();
-            Console.WriteLine("Title: " + page.Title);
+            Console.WriteLine((app.MainPage.Navigation.ModalStack.Count > 0 ? "Modal: " : "Title: ") + page.Title);
             if (page.ToolbarItems.Count > 0)
                 Console.WriteLine("Toolbar: " + string.Join("  ", page.ToolbarItems.Select(t => $"[{t.Text}]" + (t.IsEnabled ? "" : " (disabled)"))));
             shown = Visible(page).ToList();

@@ -134,7 +134,7 @@ namespace Barter.Tests
         public Phone(Server server, string position = Server.Montreal, string home = null)
         {
             Home = home ?? Build.NewFolder();
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, StandardInputEncoding = new UTF8Encoding(false) };
             start.ArgumentList.Add(Build.Program("src/Droid", "Barter.Droid.dll"));
             foreach (var name in new[] { "http_proxy", "all_proxy", "ALL_PROXY", "no_proxy", "NO_PROXY", "BARTER_POSITION" })
                 start.Environment.Remove(name);
@@ -158,7 +158,12 @@ namespace Barter.Tests
             return Screen = Read();
         }
 
-        public string Do(params string[] commands) => commands.Select(Do).Last();
+        public string Do(params string[] commands)
+        {
+            foreach (var command in commands)
+                Do(command);
+            return Screen;
+        }
 
         string Read()
         {

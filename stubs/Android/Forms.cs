@@ -2,6 +2,7 @@
 // Xamarin.Forms as the platform does and hands the app to the phone's screen.
 using System;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -70,11 +71,35 @@ namespace Xamarin.Forms
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new UserStore();
 
         public void OpenUriAction(Uri uri) => throw new NotSupportedException();
 
         public void QuitApplication() => throw new NotSupportedException();
+    }
+
+    // The app's own storage, where Xamarin.Forms caches the pictures that it loads.
+    class UserStore : IIsolatedStorageFile
+    {
+        readonly IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
+
+        public Task CreateDirectoryAsync(string path)
+        {
+            store.CreateDirectory(path);
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(store.DirectoryExists(path));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(store.FileExists(path));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(store.GetLastWriteTime(path));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+            Task.FromResult<Stream>(store.OpenFile(path, mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(store.OpenFile(path, mode, access, share));
     }
 }
 

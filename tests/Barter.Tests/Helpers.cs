@@ -110,6 +110,9 @@ namespace Barter.Tests
                 ["price"] = price.ToString(), ["url"] = "", ["creation_date"] = (created ?? DateTime.Now).ToString("yyyy-MM-dd")
             })["ItemId"];
 
+        public void Upload(int itemId, byte[] picture) =>
+            http.PostAsync($"/file/upload.php?item_id={itemId}&format=jpg", new ByteArrayContent(picture)).Result.EnsureSuccessStatusCode();
+
         public string[] Mails() =>
             Directory.Exists(Outbox) ? Directory.GetFiles(Outbox).OrderBy(f => f).Select(File.ReadAllText).ToArray() : new string[0];
 

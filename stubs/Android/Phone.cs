@@ -350,18 +350,18 @@ namespace Android
             if (text.StartsWith("\""))
             {
                 var end = text.IndexOf('"', 1);
-                return (text.Substring(1, end - 1), text.Substring(end + 1).Trim());
+                return (text.Substring(0, end + 1), text.Substring(end + 1).Trim());
             }
             var space = text.IndexOf(' ');
             return space < 0 ? (text, "") : (text.Substring(0, space), text.Substring(space + 1).Trim());
         }
 
-        // An element by its number on the screen, by its text or placeholder, or by its kind.
+        // An element by its number on the screen, by its text or placeholder (quoted, it is always text), or by its kind.
         static VisualElement Find(string reference)
         {
-            reference = reference.Trim('"');
-            if (int.TryParse(reference, out var number))
+            if (!reference.StartsWith("\"") && int.TryParse(reference, out var number))
                 return number >= 1 && number <= shown.Count ? shown[number - 1] : throw new InvalidOperationException("no element " + number);
+            reference = reference.Trim('"');
             return Visible(Shown()).FirstOrDefault(e => Texts(e).Any(t => Same(t, reference)))
                 ?? throw new InvalidOperationException($"nothing on the screen reads \"{reference}\"");
         }

@@ -186,6 +186,15 @@ namespace Barter.Tests
             return output.ToString();
         }
 
+        // A new phone, signed in with the password "password1" and on the tab given.
+        public static Phone SignedIn(Server server, string email, string tab, string position = Server.Montreal)
+        {
+            var phone = new Phone(server, position);
+            phone.SignIn(email, "password1");
+            phone.Do("tab " + tab);
+            return phone;
+        }
+
         // Signs in with the address and password, as a person does on the Sign in tab.
         public string SignIn(string email, string password) =>
             Do("tab Sign in", "type Email " + email, "type Password " + password, "tap Sign in");

@@ -16,20 +16,12 @@ namespace Barter.Tests
             return path;
         }
 
-        static Phone SignedIn(Server server, string email)
-        {
-            var phone = new Phone(server);
-            phone.SignIn(email, "password1");
-            phone.Do("tab My Ads");
-            return phone;
-        }
-
         [Fact]
         public void AUserPostsAnAdWithAPhotoThenUpdatesAndDeletesIt()
         {
             using var server = new Server();
             var userId = server.AddUser("first@example.com", "password1");
-            using var phone = SignedIn(server, "first@example.com");
+            using var phone = Phone.SignedIn(server, "first@example.com", "My Ads");
             var picture = Picture(3000);
             Assert.Contains(Banner, phone.Screen);
 
@@ -84,7 +76,7 @@ namespace Barter.Tests
         {
             using var server = new Server();
             var userId = server.AddUser("first@example.com", "password1");
-            using var phone = SignedIn(server, "first@example.com");
+            using var phone = Phone.SignedIn(server, "first@example.com", "My Ads");
 
             phone.Do("tool Add", "type \"Name your item here.\" Lamp", "type 5 15", "type Editor A desk lamp", "tool Save");
             Assert.DoesNotContain("Toast:", phone.Screen);
@@ -99,7 +91,7 @@ namespace Barter.Tests
             var userId = server.AddUser("first@example.com", "password1");
             server.AddItem(userId, "Old lamp", 10, DateTime.Today.AddMonths(-1).AddDays(-1));
             server.AddItem(userId, "Bike", 100);
-            using var phone = SignedIn(server, "first@example.com");
+            using var phone = Phone.SignedIn(server, "first@example.com", "My Ads");
 
             Assert.Contains("   - Bike | 100\n", phone.Screen);
             Assert.DoesNotContain("Old lamp", phone.Screen);
@@ -111,7 +103,7 @@ namespace Barter.Tests
         {
             using var server = new Server();
             var userId = server.AddUser("first@example.com", "password1");
-            using var phone = SignedIn(server, "first@example.com");
+            using var phone = Phone.SignedIn(server, "first@example.com", "My Ads");
 
             phone.Do("tool Add", "tap Pick Photo", "pick");
             Assert.Contains("Button: Pick Photo\n", phone.Screen);
@@ -142,10 +134,10 @@ namespace Barter.Tests
             for (int i = 0; i < 5; i++)
                 server.AddItem(pro, "Pro ad " + i, 10);
 
-            using (var phone = SignedIn(server, "free@example.com"))
+            using (var phone = Phone.SignedIn(server, "free@example.com", "My Ads"))
                 Assert.Contains("Alert: Limit reached:", phone.Do("tool Add"));
 
-            using (var phone = SignedIn(server, "pro@example.com"))
+            using (var phone = Phone.SignedIn(server, "pro@example.com", "My Ads"))
                 Assert.Contains("Modal: New Ad\n", phone.Do("tool Add"));
         }
     }

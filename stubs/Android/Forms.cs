@@ -60,8 +60,7 @@ namespace Xamarin.Forms
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
 
-        public void StartTimer(TimeSpan interval, Func<bool> callback) =>
-            Task.Delay(interval).ContinueWith(_ => Phone.Post(() => { if (callback()) StartTimer(interval, callback); }));
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException();
 
         public Ticker CreateTicker() => throw new NotSupportedException();
 

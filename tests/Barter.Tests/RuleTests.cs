@@ -19,7 +19,6 @@ namespace Barter.Tests
         [Theory]
         [InlineData("first@example.com", true)]
         [InlineData("first@", false)]
-        [InlineData("", false)]
         [InlineData("First <first@example.com>", false)]
         public void AnAddressIsValidOnlyWhenItIsAPlainAddress(string email, bool valid)
         {

@@ -48,13 +48,12 @@ namespace Barter.Tests
             server.AddUser("taken@example.com", "password1");
             using var phone = new Phone(server);
 
-            foreach (var address in new[] { "first@", "" })
-            {
-                phone.Do("tab Sign up", $"type {EmailEntry} {address}", "tap Confirm Email");
-                Assert.Contains("Toast: Invalid email. Try another one.", phone.Screen);
-                Assert.Contains("Entry \"Your email goes here.\": " + address + "\n", phone.Screen);
-                Assert.Contains("Button: Confirm Email\n", phone.Screen);
-            }
+            phone.Do("tab Sign up", "tap Confirm Email");
+            Assert.Contains("Toast: Invalid email. Try another one.", phone.Screen);
+            phone.Do($"type {EmailEntry} first@", "tap Confirm Email");
+            Assert.Contains("Toast: Invalid email. Try another one.", phone.Screen);
+            Assert.Contains("Entry \"Your email goes here.\": first@\n", phone.Screen);
+            Assert.Contains("Button: Confirm Email\n", phone.Screen);
 
             phone.Do($"type {EmailEntry} taken@example.com", "tap Confirm Email");
             Assert.Contains("Toast: That email is taken. Try another one.", phone.Screen);

@@ -18,6 +18,7 @@ namespace Barter.Models
             Price = item.Price;
             Title = item.Title;
             Url = item.Url;
+            Image = item.Image;
         }
 
         public Item(string title, string description, double price, string url, DateTime creationDate)

@@ -2,6 +2,7 @@ using Barter.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Text;
@@ -13,7 +14,7 @@ namespace Barter.Services
 {
     public class DataStore : IDataStore
     {
-        public static string BaseAddress = "http://www.swapapp.example";
+        public static string BaseAddress = "https://www.swapapp.example";
 
         private readonly HttpClient httpClient;
 
@@ -33,9 +34,9 @@ namespace Barter.Services
                     { "email", user.Email ?? string.Empty },
                     { "hashcode", user.Hashcode ?? string.Empty },
                     { "salt", user.Salt ?? string.Empty },
-                    { "distance", user.Distance.ToString() },
-                    { "latitude", user.Latitude.ToString() },
-                    { "longitude", user.Longitude.ToString() },
+                    { "distance", user.Distance.ToString(CultureInfo.InvariantCulture) },
+                    { "latitude", Convert.ToString(user.Latitude, CultureInfo.InvariantCulture) },
+                    { "longitude", Convert.ToString(user.Longitude, CultureInfo.InvariantCulture) },
                     { "pro", user.Pro ? @"1" : @"0" }
                 });
 
@@ -64,7 +65,7 @@ namespace Barter.Services
                     { "user_id", userId.ToString() },
                     { "title", item.Title ?? string.Empty },
                     { "description", item.Description ?? string.Empty },
-                    { "price", item.Price.ToString() },
+                    { "price", item.Price.ToString(CultureInfo.InvariantCulture) },
                     { "url", item.Url ?? string.Empty },
                     { "creation_date", item.CreationDate.ToString("yyyy-MM-dd") }
                 });
@@ -225,7 +226,7 @@ namespace Barter.Services
 
             try
             {
-                HttpResponseMessage response = httpClient.GetAsync(string.Format("/user_item/read.php?user_id={0}&price={1}&min_lat={2}&max_lat={3}&min_lon={4}&max_lon={5}",
+                HttpResponseMessage response = httpClient.GetAsync(string.Format(CultureInfo.InvariantCulture, "/user_item/read.php?user_id={0}&price={1}&min_lat={2}&max_lat={3}&min_lon={4}&max_lon={5}",
                                                                                   userId,
                                                                                   price,
                                                                                   geoBoundingBox.MinLatitude,
@@ -267,7 +268,7 @@ namespace Barter.Services
 
             try
             {
-                HttpResponseMessage response = httpClient.GetAsync(string.Format("/user_like/read.php?user_id={0}&price={1}&liked_user_id={2}",
+                HttpResponseMessage response = httpClient.GetAsync(string.Format(CultureInfo.InvariantCulture, "/user_like/read.php?user_id={0}&price={1}&liked_user_id={2}",
                                                                                   userId, price, likedUserId)).Result;
 
                 if (!response.IsSuccessStatusCode)
@@ -343,7 +344,7 @@ namespace Barter.Services
                     { "item_id", item.Id.ToString() },
                     { "title", item.Title ?? string.Empty },
                     { "description", item.Description ?? string.Empty },
-                    { "price", item.Price.ToString() },
+                    { "price", item.Price.ToString(CultureInfo.InvariantCulture) },
                     { "url", item.Url ?? string.Empty },
                     { "creation_date", item.CreationDate.ToString("yyyy-MM-dd") }
                 });
@@ -372,9 +373,9 @@ namespace Barter.Services
                     { "email", user.Email ?? string.Empty },
                     { "hashcode", user.Hashcode ?? string.Empty },
                     { "salt", user.Salt ?? string.Empty },
-                    { "distance", user.Distance.ToString() },
-                    { "latitude", user.Latitude.ToString() },
-                    { "longitude", user.Longitude.ToString() },
+                    { "distance", user.Distance.ToString(CultureInfo.InvariantCulture) },
+                    { "latitude", Convert.ToString(user.Latitude, CultureInfo.InvariantCulture) },
+                    { "longitude", Convert.ToString(user.Longitude, CultureInfo.InvariantCulture) },
                     { "pro", user.Pro ? @"1" : @"0" }
                 });
 

@@ -26,12 +26,12 @@ namespace Barter.ViewModels
 
             LikeCommand = new RelayCommand(
                     execute: async () => await ExecuteLikeCommand(),
-                    canExecute: () => true,
+                    canExecute: () => ActiveItem != null,
                     PropertyListener: this);
 
             DislikeCommand = new RelayCommand(
                     execute: async () => await ExecuteDislikeCommand(),
-                    canExecute: () => true,
+                    canExecute: () => ActiveItem != null,
                     PropertyListener: this);
         }
 
@@ -124,7 +124,7 @@ namespace Barter.ViewModels
                 await LoadItemsThatMatchProfileAsync(User.Id, MySelectedItem.Price, geoBoundingBox);
             }
 
-            ActiveItem = unreviewedItem == null ? null : unreviewedItem.UserItem.Item;
+            ActiveItem = unreviewedItem == null ? ActiveItem : unreviewedItem.UserItem.Item;
 
             IsBusy = false;
 
@@ -150,7 +150,7 @@ namespace Barter.ViewModels
                 await LoadItemsThatMatchProfileAsync(User.Id, MySelectedItem.Price, geoBoundingBox);
             }
 
-            ActiveItem = unreviewedItem == null ? null : unreviewedItem.UserItem.Item;
+            ActiveItem = unreviewedItem == null ? ActiveItem : unreviewedItem.UserItem.Item;
 
             IsBusy = false;
 
@@ -166,7 +166,8 @@ namespace Barter.ViewModels
 
                 if (itemLiked.UserItem.UserId != itemUserLikes.UserId) continue;
 
-                var myItem = MyItems.First(item => item.Id == itemUserLikes.ItemId);
+                var myItem = MyItems.FirstOrDefault(item => item.Id == itemUserLikes.ItemId);
+                if (myItem == null) continue;
 
                 var itemLikedTitle = WebUtility.HtmlEncode(itemLiked.UserItem.Item.Title.Replace('"', '\''));
                 var itemLikedDescription = WebUtility.HtmlEncode(itemLiked.UserItem.Item.Description.Replace('"', '\''));

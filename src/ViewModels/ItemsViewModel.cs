@@ -124,8 +124,10 @@ namespace Barter.ViewModels
                     await DeleteExpiredAds(items);
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception e)
+            {
+                DependencyService.Get<IMessage>().LongAlert(e.Message);
+            }
             finally
             {
                 IsBusy = false;

@@ -231,7 +231,7 @@ namespace Barter.ViewModels
                     valid = false;
                 }
             }
-            else if (EditPassword)
+            if (EditPassword)
             {
                 if (Password.Length < RegistrationViewModel.MINIMUM_PASSWORD_LENGTH)
                 {

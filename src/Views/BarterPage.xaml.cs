@@ -74,11 +74,12 @@ namespace Barter.Views
                 await itemsViewModel.ExecuteLoadItemsCommand();
             }
 
-            foreach (var item in itemsViewModel.Items)
+            foreach (var item in itemsViewModel.Items.Concat(barterViewModel.MyItems))
             {
-                // The picker list is rebuilt only when an owned item is missing from it. Clearing
-                // ActiveItem hides the stale match and shows the "no matching items" label.
-                if (!barterViewModel.MyItems.Contains(item))
+                // The picker list is rebuilt only when an owned item is missing from it or it lists an
+                // item no longer owned. Clearing ActiveItem hides the stale match and shows the "no
+                // matching items" label.
+                if (!barterViewModel.MyItems.Contains(item) || !itemsViewModel.Items.Contains(item))
                 {
                     barterViewModel.MyItems = itemsViewModel.Items.ToList();
                     barterViewModel.ActiveItem = null;

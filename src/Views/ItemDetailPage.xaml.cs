@@ -59,10 +59,10 @@ namespace Barter.Views
 
         async void UpdateItem_Clicked(object sender, EventArgs e)
         {
-            // Rejects a save when the name or description is null or empty, or when a picked photo
-            // exceeds 5 * 1024^2 = 5,242,880 bytes. Price is optional, and a null photo skips the
-            // size check.
-            if (string.IsNullOrEmpty(itemNameEntry.Text) || string.IsNullOrEmpty(itemDescriptionEditor.Text) || (photoInBytes != null && photoInBytes.Length > 5 * Math.Pow(1024, 2)))
+            // Rejects a save when the name or description is null or empty, when a given price is not
+            // a number, or when a picked photo exceeds 5 * 1024^2 = 5,242,880 bytes. Price is optional,
+            // and a null photo skips the size check.
+            if (string.IsNullOrEmpty(itemNameEntry.Text) || string.IsNullOrEmpty(itemDescriptionEditor.Text) || (!string.IsNullOrEmpty(itemPriceEntry.Text) && !double.TryParse(itemPriceEntry.Text, out _)) || (photoInBytes != null && photoInBytes.Length > 5 * Math.Pow(1024, 2)))
             {
                 await DisplayAlert("Invalid Ad", "Fill out all required fields and make sure image size is not greater than 5 MB.", "Ok");
             }
@@ -105,6 +105,7 @@ namespace Barter.Views
             {
                 // Convert to byte array.
                 // Reference: https://stackoverflow.com/a/1080445
+                using (stream)
                 using (var ms = new MemoryStream())
                 {
                     stream.CopyTo(ms);

@@ -70,6 +70,7 @@ namespace Barter.Views
             Stream photoStream = await DependencyService.Get<IPicturePicker>().GetImageStreamAsync();
             if (photoStream != null)
             {
+                using (photoStream)
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
                     photoStream.CopyTo(memoryStream);

@@ -8,9 +8,10 @@ namespace Barter.Views
         public PhotoPage(System.IO.Stream photoStream, string imageTitle)
         {
             InitializeComponent();
-            // The lambda returns the same stream every time, so reloading the image reads an
-            // already-consumed stream; the caller must keep it open.
-            this.placeholderImage.Source = Xamarin.Forms.ImageSource.FromStream(() => photoStream);
+            // The picture is read once; each load of the image gets a new stream over its bytes.
+            var photo = new System.IO.MemoryStream();
+            photoStream.CopyTo(photo);
+            this.placeholderImage.Source = Xamarin.Forms.ImageSource.FromStream(() => new System.IO.MemoryStream(photo.ToArray()));
             this.Title = imageTitle;
         }
 

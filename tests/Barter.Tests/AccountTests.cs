@@ -44,7 +44,12 @@ namespace Barter.Tests
             Assert.Contains("Toast: You have not confirmed your email.", phone.Screen);
             Assert.Null(server.User("new@example.com"));
 
-            phone.Do("type \"The confirmation code goes here.\" " + server.LastCode(), "tap Save");
+            phone.Do("type \"The confirmation code goes here.\" " + server.LastCode(), "tap Change Password",
+                     "type \"Create a new 8-character minimum password here.\" short", "type \"Confirm your new password here.\" short", "tap Save");
+            Assert.Contains("Toast: Your password must be at least 8 characters long.", phone.Screen);
+            Assert.Null(server.User("new@example.com"));
+
+            phone.Do("tap Reset Password", "tap Save");
             Assert.Contains("Toast: Account updated successfully.", phone.Screen);
             Assert.NotNull(server.User("new@example.com"));
             Assert.Null(server.User("first@example.com"));

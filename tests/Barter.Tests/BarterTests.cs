@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -29,7 +30,7 @@ namespace Barter.Tests
                 Assert.Contains("AdControlView, drawn by AdViewRenderer", phone.Screen);
 
                 phone.Do(Picker + "Guitar");
-                Assert.Contains($"Image: http://www.swapapp.example/images/{bike}.jpg (tap)\n", phone.Screen);
+                Assert.Contains($"Image: https://www.swapapp.example/images/{bike}.jpg (tap)\n", phone.Screen);
                 Assert.Contains("Label: Bike\n", phone.Screen);
                 Assert.Contains("Label: Value: \n", phone.Screen);
                 Assert.Contains("Label: 100\n", phone.Screen);
@@ -38,7 +39,7 @@ namespace Barter.Tests
                 Assert.DoesNotContain("Car", phone.Screen);
 
                 phone.Do("tap Image");
-                Assert.Contains($"Modal: Bike\n1. Image: http://www.swapapp.example/images/{bike}.jpg\n", phone.Screen);
+                Assert.Contains($"Modal: Bike\n1. Image: https://www.swapapp.example/images/{bike}.jpg\n", phone.Screen);
 
                 phone.Do("back", "tap Like");
                 Assert.Contains("Label: Drum\n", phone.Screen);
@@ -96,6 +97,70 @@ namespace Barter.Tests
             }
 
             Assert.Empty(server.Mails());
+        }
+
+        [Fact]
+        public void ReviewingTheLastItemShowsTheNextBatch()
+        {
+            using var server = new Server();
+            var a = server.AddUser("a@example.com", "password1");
+            var b = server.AddUser("b@example.com", "password1");
+            server.AddItem(a, "Bike", 100);
+            server.AddItem(b, "Guitar", 90);
+            using var phone = new Phone(server);
+            phone.SignIn("b@example.com", "password1");
+            phone.Do(Picker + "Guitar");
+            Assert.Contains("Label: Bike\n", phone.Screen);
+
+            // A liked ad of b's that this phone has not loaded yet: the match can't be told, and the app goes on.
+            var flute = server.AddItem(b, "Flute", 92);
+            server.Post("/user_like/create.php", new Dictionary<string, string> { ["user_id"] = a.ToString(), ["item_id"] = flute.ToString() });
+            server.AddItem(a, "Scooter", 95);
+            phone.Do("tap Like");
+            Assert.DoesNotMatch("(?m)^! ", phone.Screen);
+            Assert.Contains("Label: Scooter\n", phone.Screen);
+
+            server.AddItem(a, "Skates", 85);
+            phone.Do("tap Dislike");
+            Assert.Contains("Label: Skates\n", phone.Screen);
+        }
+
+        [Fact]
+        public void ADeletedAdLeavesThePicker()
+        {
+            using var server = new Server();
+            var me = server.AddUser("first@example.com", "password1");
+            server.AddItem(me, "Guitar", 90);
+            server.AddItem(me, "Violin", 95);
+            using var phone = Phone.SignedIn(server, "first@example.com", "Barter");
+            Assert.Contains("   - Violin\n", phone.Screen);
+
+            phone.Do("tab My Ads", "choose ListView Violin", "tool Delete", "answer yes", "tab Barter");
+            Assert.Contains("   - Guitar\n", phone.Screen);
+            Assert.DoesNotContain("Violin", phone.Screen);
+        }
+
+        [Fact]
+        public void APhoneThatWritesDecimalCommasSendsNumbersThatTheServerReads()
+        {
+            using var server = new Server();
+            var other = server.AddUser("other@example.com", "password1");
+            server.AddItem(other, "Guitar", 12);
+            using var phone = new Phone(server, language: "fr_FR.UTF-8");
+
+            phone.Do("tab Sign up", "type \"Your email goes here.\" first@example.com", "tap Confirm Email");
+            phone.Do($"type \"The confirmation code goes here.\" {server.LastCode()}", "type \"Create an 8-character minimum password here.\" password1",
+                     "type \"Confirm your password here.\" password1", "tap Sign up");
+            var user = server.User("first@example.com");
+            Assert.Equal(45.5017, (double)user["Latitude"]);
+            Assert.Equal(-73.5673, (double)user["Longitude"]);
+
+            phone.SignIn("first@example.com", "password1");
+            phone.Do("tab My Ads", "tool Add", "type \"Name your item here.\" Lamp", "type 5 12,5", "type Editor A desk lamp", "tool Save");
+            Assert.Equal(12.5, (double)server.Items((int)user["Id"]).Single()["Price"]);
+
+            phone.Do("tab Barter", Picker + "Lamp");
+            Assert.Contains("Label: Guitar\n", phone.Screen);
         }
     }
 }

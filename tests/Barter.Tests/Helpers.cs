@@ -50,12 +50,13 @@ namespace Barter.Tests
             var folder = Build.NewFolder();
             Outbox = Path.Combine(folder, "outbox");
             Images = Path.Combine(folder, "images");
+            Certificate = Path.Combine(folder, "cert.pem");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, WorkingDirectory = folder };
-            foreach (var argument in new[] { Build.Program("stubs/Server", "Barter.Server.dll"), "--urls", Address, "--images", Images, "--outbox", Outbox })
+            foreach (var argument in new[] { Build.Program("stubs/Server", "Barter.Server.dll"), "--urls", Address, "--images", Images, "--outbox", Outbox, "--cert", Certificate })
                 start.ArgumentList.Add(argument);
             process = Process.Start(start);
             process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
@@ -77,6 +78,7 @@ namespace Barter.Tests
         public string Address { get; }
         public string Outbox { get; }
         public string Images { get; }
+        public string Certificate { get; }
 
         public JObject Get(string pathAndQuery) => JObject.Parse(http.GetStringAsync(pathAndQuery).Result);
 
@@ -134,14 +136,22 @@ namespace Barter.Tests
     {
         readonly Process process;
 
-        public Phone(Server server, string position = Server.Montreal, string home = null)
+        public Phone(Server server, string position = Server.Montreal, string home = null, string language = null)
         {
             Home = home ?? Build.NewFolder();
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, StandardInputEncoding = new UTF8Encoding(false) };
             start.ArgumentList.Add(Build.Program("src/Droid", "Barter.Droid.dll"));
-            foreach (var name in new[] { "http_proxy", "all_proxy", "ALL_PROXY", "no_proxy", "NO_PROXY", "BARTER_POSITION" })
+            foreach (var name in new[] { "http_proxy", "HTTP_PROXY", "https_proxy", "all_proxy", "ALL_PROXY", "no_proxy", "NO_PROXY", "BARTER_POSITION" })
                 start.Environment.Remove(name);
-            start.Environment["HTTP_PROXY"] = server.Address;
+            start.Environment["HTTPS_PROXY"] = server.Address;
+            start.Environment["SSL_CERT_FILE"] = server.Certificate;
+            if (language != null)
+            {
+                start.Environment.Remove("LC_ALL");
+                start.Environment.Remove("LC_MESSAGES");
+                start.Environment.Remove("DOTNET_SYSTEM_GLOBALIZATION_INVARIANT");
+                start.Environment["LANG"] = language;
+            }
             start.Environment["XDG_DATA_HOME"] = Home;
             if (position != null)
                 start.Environment["BARTER_POSITION"] = position;

@@ -45,7 +45,7 @@ namespace Barter.Tests
             Assert.Contains("Modal: Bike\n", phone.Screen);
             Assert.Contains("Entry \"0\": 100\n", phone.Screen);
             Assert.Contains("Editor: A red bike\n", phone.Screen);
-            Assert.Contains($"Image: http://www.swapapp.example/images/{item["Url"]} (tap)\n", phone.Screen);
+            Assert.Contains($"Image: https://www.swapapp.example/images/{item["Url"]} (tap)\n", phone.Screen);
             Assert.Contains("Button: Remove Photo\n", phone.Screen);
             Assert.Contains("Label: " + DateTime.Today.ToLongDateString() + "\n", phone.Screen);
             Assert.Contains("Label: " + DateTime.Today.AddMonths(1).ToLongDateString() + "\n", phone.Screen);
@@ -119,6 +119,8 @@ namespace Barter.Tests
 
             server.AddItem(userId, "Lamp", 15);
             phone.Do("answer ok", "back", "refresh", "choose ListView Lamp", "type \"Name your item here.\"", "tool Update");
+            Assert.Contains("Alert: Invalid Ad:", phone.Screen);
+            phone.Do("answer ok", "type \"Name your item here.\" Desk lamp", "type 5 ten", "tool Update");
             Assert.Contains("Alert: Invalid Ad:", phone.Screen);
             Assert.Equal("Lamp", (string)server.Items(userId).Single()["Title"]);
         }

@@ -17,9 +17,7 @@ namespace Barter.Models
                 {
                     CrossGeolocator.Current.DesiredAccuracy = 25;
 
-                    var posn = await CrossGeolocator.Current.GetPositionAsync();
-
-                    position = posn;
+                    position = await CrossGeolocator.Current.GetPositionAsync();
                 }
             }
 

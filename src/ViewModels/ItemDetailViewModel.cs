@@ -72,9 +72,8 @@ namespace Barter.ViewModels
             IsBusy = true;
 
             var itemCallback = new ItemCallback.TaskCompletedCallBack(UpdateCompletedCallback);
-            var _itemCallback = new ItemCallback(Item, itemCallback);
 
-            MessagingCenter.Send(this, "UpdateItem", _itemCallback);
+            MessagingCenter.Send(this, "UpdateItem", new ItemCallback(Item, itemCallback));
         }
     }
 }

@@ -28,18 +28,17 @@ namespace Barter.ViewModels
                 "AddItem",
                 async (NewItemViewModel obj, ItemCallback itemCallback) =>
                 {
-                    var _itemCallback = itemCallback;
-                    var _item = _itemCallback.Item;
+                    var item = itemCallback.Item;
 
-                    var newItem = await DataStore.AddUserItemAsync(User.Id, _item);
+                    var newItem = await DataStore.AddUserItemAsync(User.Id, item);
                     if (newItem != null)
                     {
-                        _item.Id = newItem.Value;
-                        Items.Add(_item);
+                        item.Id = newItem.Value;
+                        Items.Add(item);
 
-                        if (_item.Image != null)
+                        if (item.Image != null)
                         {
-                            var uploaded = await DataStore.UploadFileAsync(newItem.Value, _item.Image, "jpg");
+                            var uploaded = await DataStore.UploadFileAsync(newItem.Value, item.Image, "jpg");
 
                             if (uploaded)
                                 DependencyService.Get<IMessage>().ShortAlert("Ad created successfully.");
@@ -50,7 +49,7 @@ namespace Barter.ViewModels
                     else
                         DependencyService.Get<IMessage>().ShortAlert("Could not create ad.");
 
-                    _itemCallback.Callback();
+                    itemCallback.Callback();
                 });
 
             MessagingCenter.Subscribe<ItemDetailPage, Item>(
@@ -58,11 +57,10 @@ namespace Barter.ViewModels
                 "DeleteItem",
                 async (ItemDetailPage obj, Item item) =>
                 {
-                    var _item = item;
-                    var deleted = await DataStore.DeleteItemAsync(_item.Id);
+                    var deleted = await DataStore.DeleteItemAsync(item.Id);
                     if (deleted)
                     {
-                        Items.Remove(_item);
+                        Items.Remove(item);
                         DependencyService.Get<IMessage>().ShortAlert("Ad deleted successfully.");
                     }
                     else
@@ -75,19 +73,18 @@ namespace Barter.ViewModels
                 "UpdateItem",
                 async (ItemDetailViewModel obj, ItemCallback itemCallback) =>
                 {
-                    var _itemCallback = itemCallback;
-                    var _item = _itemCallback.Item;
+                    var item = itemCallback.Item;
 
-                    var updated = await DataStore.UpdateItemAsync(_item);
+                    var updated = await DataStore.UpdateItemAsync(item);
 
                     if (updated)
                     {
-                        var filesUpdated = await DataStore.UploadFileAsync(_item.Id, _item.Image, "jpg");
+                        var filesUpdated = await DataStore.UploadFileAsync(item.Id, item.Image, "jpg");
 
                         if (filesUpdated)
                         {
-                            Items.Remove(_item);
-                            Items.Add(new Item(_item));
+                            Items.Remove(item);
+                            Items.Add(new Item(item));
 
                             DependencyService.Get<IMessage>().ShortAlert("Ad updated successfully.");
                         }
@@ -97,7 +94,7 @@ namespace Barter.ViewModels
                     else
                         DependencyService.Get<IMessage>().ShortAlert("Could not update ad.");
 
-                    _itemCallback.Callback();
+                    itemCallback.Callback();
                 });
         }
 

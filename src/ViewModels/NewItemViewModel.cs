@@ -29,9 +29,8 @@ namespace Barter.ViewModels
             this.callback = callback;
 
             var itemCallback = new ItemCallback.TaskCompletedCallBack(AddCompletedCallback);
-            var _itemCallback = new ItemCallback(newItem, itemCallback);
 
-            MessagingCenter.Send(this, "AddItem", _itemCallback);
+            MessagingCenter.Send(this, "AddItem", new ItemCallback(newItem, itemCallback));
         }
 
         private void AddCompletedCallback()

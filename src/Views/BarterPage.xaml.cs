@@ -47,7 +47,7 @@ namespace Barter.Views
                 User user = itemsViewModel.User;
                 // The search area is a box around the user's stored coordinates, sized by the
                 // user's distance setting. Matches are then filtered by the selected item's price.
-                GeoBoundingBox gbb = new GeoBoundingBox((double)user.Distance, (double)user.Latitude, (double)user.Longitude);
+                GeoBoundingBox gbb = new GeoBoundingBox(user.Distance, (double)user.Latitude, (double)user.Longitude);
                 await barterViewModel.LoadItemsThatMatchProfileAsync(user.Id, barterViewModel.MySelectedItem.Price, gbb);
             }
         }

@@ -81,10 +81,9 @@ namespace Barter.Views
             switch (errorType)
             {
                 case ErrorType.None:
-                    // Assumes this page is nested twice under a MainPage. When it isn't, the cast
-                    // yields null and the pattern fails, so no tab switch happens and nothing
-                    // throws.
-                    if (Parent.Parent as MainPage is MainPage mainPage)
+                    // Assumes this page is nested twice under a MainPage. When it isn't, the pattern
+                    // fails, so no tab switch happens and nothing throws.
+                    if (Parent.Parent is MainPage mainPage)
                         mainPage.CurrentPage = mainPage.Children[0];
 
                     break;

@@ -5,21 +5,20 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Barter.Views;
-using adview = Android.Gms.Ads.AdView;
 
 [assembly: ExportRenderer (typeof (AdControlView), typeof (Barter.Droid.AdViewRenderer))]
 
 namespace Barter.Droid
 {
-	public class AdViewRenderer : ViewRenderer<AdControlView, adview>
+	public class AdViewRenderer : ViewRenderer<AdControlView, AdView>
 	{ 
-        adview adView;
+        AdView adView;
 
 		AdSize adSize = AdSize.SmartBanner;
 
 		string adUnitId = string.Empty;
 
-		adview CreateNativeAdControl()
+		AdView CreateNativeAdControl()
 		{
 			if (adView != null)
 
@@ -30,7 +29,7 @@ namespace Barter.Droid
 			}
 
 
-			adView = new adview(Xamarin.Forms.Forms.Context)
+			adView = new AdView(Xamarin.Forms.Forms.Context)
 
 			{
 

@@ -26,7 +26,7 @@ namespace Barter.Views
             BindingContext = barterViewModel = new BarterViewModel();
 
             var singleTap = new TapGestureRecognizer();
-            singleTap.Tapped += (sender2, args) =>
+            singleTap.Tapped += (sender, args) =>
             {
                 // The photo page opens only for an item that has an image path. The path is
                 // resolved under /images/ on the data store's base address, and the NavigationPage

@@ -59,10 +59,10 @@ namespace Barter.Views {
 			// then cached.
 			if (profileViewModel == null && Parent.Parent is MainPage)
 			{
-				var p = Parent.Parent as MainPage;
-				if (p.ProfileNavigationPage.CurrentPage.BindingContext is ProfileViewModel)
+				var mainPage = Parent.Parent as MainPage;
+				if (mainPage.ProfileNavigationPage.CurrentPage.BindingContext is ProfileViewModel)
 				{
-					profileViewModel = p.ProfileNavigationPage.CurrentPage.BindingContext as ProfileViewModel;
+					profileViewModel = mainPage.ProfileNavigationPage.CurrentPage.BindingContext as ProfileViewModel;
 				}
 			}
 

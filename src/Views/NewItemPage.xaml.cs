@@ -22,7 +22,7 @@ namespace Barter.Views
 
             BindingContext = newItemViewModel = new NewItemViewModel();
             var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += (sender2, args) =>
+            tapGestureRecognizer.Tapped += (sender, args) =>
             {
                 if(photoInBytes != null)
                 {
